@@ -32,9 +32,9 @@ namespace caldeRa
             // otherwise the caller's default charset name applies.
             if (!Properties.Settings.Default.IgnoreFileCharset && specifiedCharset != null)
             {
-                // Any value matching the pattern reaches int.Parse below, so the value must be a
-                // plain integer code for the charset lookup.
-                if (!Regex.IsMatch(specifiedCharset, "^1|2|3$"))
+                // Only the codes 1, 2 and 3 pass, so int.Parse below always gets a plain integer
+                // code for the charset lookup.
+                if (!Regex.IsMatch(specifiedCharset, "^(1|2|3)$"))
                 {
                     string msg = "Unbekannter Zeichensatzcode \"" + specifiedCharset + "\".";
                     throw new GDTUserException( ref msg);
@@ -155,7 +155,7 @@ namespace caldeRa
 
         public override int getMajorVersionNumber()
         {
-            return 1;
+            return 2;
         }
 
         /// <summary>

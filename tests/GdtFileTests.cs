@@ -92,6 +92,7 @@ namespace GdtTests
         [InlineData(null, "80006302", "8100abc")]
         [InlineData("01.00", "80006302", "3101Meier")]
         [InlineData(null, "80006302", "3101Meier")]
+        [InlineData(null, "80006302", "")]
         public void BadHeaderIsUserError(string version, string first, string second)
         {
             var fields = new List<string> { first, second, "3102Anna" };

@@ -83,7 +83,13 @@ namespace caldeRa
                     gdtVersionClass = Type.GetType(MethodBase.GetCurrentMethod().DeclaringType.Namespace + ".BDTFile");
                 }
                 else { // GDT File
-                    String gdtVersion = getSingleFieldContentsFromFile(ref fs, "9218");
+                    String gdtVersion = null;
+                    try {
+                        gdtVersion = getSingleFieldContentsFromFile(ref fs, "9218");
+                    } catch (Exception) { // Ungültige Zeile: die Datei nicht gesperrt lassen.
+                        fs.Close();
+                        throw;
+                    }
                     int gdtMajorVersion = 0;
                     // A missing 9218 field is read as version 2.
                     if (String.IsNullOrWhiteSpace(gdtVersion) || gdtVersion.Length == 0)
@@ -104,6 +110,7 @@ namespace caldeRa
                     }
                     if (gdtMajorVersion < 1 || gdtMajorVersion > 3)
                     {
+                        fs.Close();
                         String errorMsgLocalized = "Unsupported GDT file version " + Convert.ToString(gdtMajorVersion) + ".";
                         throw new GDTUserException(ref errorMsgLocalized);
                     }
@@ -127,6 +134,7 @@ namespace caldeRa
                 }
                 if (gdtVersionClass == null)
                 {
+                    fs.Close();
                     String errorMsgLocalized = "Typ für \"" + filename.Name + "\" nicht gefunden.";
                     throw new GDTUserException(ref errorMsgLocalized);
                 }
@@ -139,6 +147,7 @@ namespace caldeRa
 
                     if (cnst == null)
                     {
+                        fs.Close();
                         String errorMsgLocalized = "Internal error, could not find constructor.";
                         throw new GDTUserException(ref errorMsgLocalized);
                     }
@@ -147,12 +156,14 @@ namespace caldeRa
                         try
                         {
                             // The stream is passed on still open. A ref write-back from the
-                            // constructor lands in the argument array, not in the local fs.
+                            // constructor lands in the argument array, not in the local fs, so
+                            // the catch closes fs in case the constructor threw before closing it.
                             return (GDTFile)cnst.Invoke(new object[] { fs, Properties.Settings.Default.GdtCharset });
                         }
                         catch (TargetInvocationException ex)
                         {
                             Globals.Err = ex;
+                            fs.Close();
                             TargetInvocationException user = ex ;
                             throw user.InnerException;
                         }

@@ -79,7 +79,7 @@ namespace caldeRa
                     fs.Close();
                     fs = null;
                 }
-                Globals.Err = null;
+                throw;
             }
 
             // Throws a user error if fewer than three records were read.
@@ -277,10 +277,9 @@ namespace caldeRa
             long sizeWithAddedCharacters = calcSize + neededCharactersString.Length;
 
             // Recalculate with additional necessary character count
-            while (sizeWithAddedCharacters.ToString().Length > calcSize.ToString().Length)
+            while (sizeWithAddedCharacters.ToString("00000").Length > neededCharactersString.Length)
             {
-                calcSize++;
-                neededCharactersString = calcSize.ToString("00000");
+                neededCharactersString = sizeWithAddedCharacters.ToString("00000");
                 sizeWithAddedCharacters = calcSize + neededCharactersString.Length;
             }
 

@@ -75,8 +75,8 @@ namespace caldeRa
             }
             catch (Exception ex)
             {
-                // Read errors are swallowed and the stream is closed. fileRecords may then be null
-                // or partly filled when it is handed to the parser below.
+                // The stream is closed and the read error is passed on, so no partly read file is
+                // accepted.
                 Globals.Err = ex;
                 
                 if (sr != null)
@@ -90,7 +90,7 @@ namespace caldeRa
                     fs.Close();
                     fs = null;
                 }
-                Globals.Err = null;
+                throw;
             }
 
             // parse to GDT-Records and validate
@@ -374,17 +374,16 @@ namespace caldeRa
             //                  5 chars with zeroes
             string iDontWantToWorkInBytes = calculatedLength.ToString("00000");
 
-            // Adding the five length digits can push the total to one more digit; the loop bumps
-            // the base until the digit count stops growing. Example: 99998 + 5 = 100003 has more
-            // digits than 99998, so the base is raised until the totals agree.
+            // Adding the five length digits can push the total to one more digit; the loop widens
+            // the length field until it holds the total. Example: 99998 + 5 = 100003 needs six
+            // digits, so the total becomes 99998 + 6 = 100004.
             int tempCalculatedLength = checked((int)(calculatedLength + iDontWantToWorkInBytes.Length));
 
-            // Compares the digit counts of the total with and without the length field; the loop
-            // ends once adding the field no longer lengthens the number.
-            while (tempCalculatedLength.ToString().Length > calculatedLength.ToString().Length)
+            // Compares the digit count of the total with the width of the length field; the loop
+            // ends once the field is wide enough for the total.
+            while (tempCalculatedLength.ToString("00000").Length > iDontWantToWorkInBytes.Length)
             {
-                calculatedLength += 1;
-                iDontWantToWorkInBytes = calculatedLength.ToString("00000");
+                iDontWantToWorkInBytes = tempCalculatedLength.ToString("00000");
                 tempCalculatedLength = checked((int)(calculatedLength + iDontWantToWorkInBytes.Length));
             }
 

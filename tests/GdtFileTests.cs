@@ -109,6 +109,12 @@ namespace GdtTests
         }
 
         [Fact]
+        public void BrokenLineAfterTheHeaderIsUserError()
+        {
+            Assert.Throws<GDTUserException>(() => Read("01.00", "92062", "12", "3101Meier"));
+        }
+
+        [Fact]
         public void FewerThanThreeLinesIsUserError()
         {
             Assert.Throws<GDTUserException>(() => GDTFile.parseFromFile(Write(Cp437, "80006302", "810000000")));
@@ -166,15 +172,18 @@ namespace GdtTests
             return new GDTFileV2(path, ref records).writeToFile;
         }
 
+        // 936 characters of 6220 bring the file to 996 characters before the five length digits.
         [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void WrittenFileHoldsItsLengthAndReadsBack(int version)
+        [InlineData(1, 0)]
+        [InlineData(2, 0)]
+        [InlineData(1, 936)]
+        [InlineData(2, 936)]
+        public void WrittenFileHoldsItsLengthAndReadsBack(int version, int padding)
         {
             string path = Path.Combine(dir, "out.gdt");
             var records = new List<GDTRecord> {
                 new GDTRecord("8000", "6302"), new GDTRecord("8100", null),
-                new GDTRecord("9218", "0" + version + ".00"), new GDTRecord("3101", "Müller") };
+                new GDTRecord("9218", "0" + version + ".00"), new GDTRecord("3101", "Müller"), new GDTRecord("6220", new string('x', padding)) };
             Writer(version, path, records)();
 
             Assert.Equal(new FileInfo(path).Length.ToString("00000"), records[1].contents);

@@ -26,7 +26,6 @@ namespace caldeRa
         }
         public GDTFile(String outputFileName)
         {
-            this.outputFileName = null;
             this.outputFileName = outputFileName;
         }
         /// <summary>
@@ -65,7 +64,6 @@ namespace caldeRa
                     fs = File.Open(filename.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                 } catch (Exception ex) { // Die "exception" ist normal wenn eine Datei gerade gelockt ist.
                     Globals.Err = ex;
-                    String logOnly = ex.Message;
                     Thread.Sleep(1000);
                     fileOpenTrialCounter++;
                     Globals.Err = null;
@@ -125,8 +123,7 @@ namespace caldeRa
                         catch (Exception ex)
                         {
                             Globals.Err = ex;
-                            String trace = ex.Message;
-                            MessageBox.Show(trace);
+                            MessageBox.Show(ex.Message);
                             String errorMsgLocalized = "Klasse GDTFileV" + Convert.ToString(gdtMajorVersion) + " nicht gefunden.";
                             throw new GDTUserException(ref errorMsgLocalized);
                         }
@@ -164,8 +161,7 @@ namespace caldeRa
                         {
                             Globals.Err = ex;
                             fs.Close();
-                            TargetInvocationException user = ex ;
-                            throw user.InnerException;
+                            throw ex.InnerException;
                         }
                     }
                 }

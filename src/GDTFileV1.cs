@@ -68,7 +68,6 @@ namespace caldeRa
             }
             catch (Exception ex) {
                 Globals.Err = ex;
-                String logOnly = ex.Message;
                 if (sr != null) {
                     sr.Close();
                     sr = null;
@@ -118,7 +117,6 @@ namespace caldeRa
             }
             catch (Exception ex) {
                 Globals.Err = ex;
-                String trace = ex.Message;
                 String errorMsgLocalized = "Satzlänge \"" + contents + "\" ist keine gültige Angabe.";
                 throw new GDTUserException(ref errorMsgLocalized);
             }
@@ -185,7 +183,6 @@ namespace caldeRa
 				}
 				catch (Exception ex) {
                     Globals.Err = ex;
-                    String logOnly = ex.Message ;
                     Globals.Err = null;
 					return null;
 				}

@@ -109,7 +109,7 @@ namespace caldeRa
             }
 
             // A single '&' evaluates both sides; the result is the same as '&&' here.
-            if (string.Compare( contents ,"6302") != 0 & Properties.Settings.Default.ExplicitRequestNotRequired == false)
+            if (string.Compare( contents ,"6302") != 0 & !Properties.Settings.Default.ExplicitRequestNotRequired)
             {
                 string msg = "Satzart \"" + contents + "\" gefunden, nur Satzart 6302 ist implementiert.";
                 throw new GDTUserException( ref msg);
@@ -335,7 +335,7 @@ namespace caldeRa
             {
                 // Exactly one 8100 field must be present. A second one throws here, and none at
                 // all throws after the loop.
-                if (record.fieldCode.Equals("8100") == true)
+                if (record.fieldCode.Equals("8100"))
                 {
                     if (recordLength != null)
                     {
@@ -377,14 +377,14 @@ namespace caldeRa
             // Adding the five length digits can push the total to one more digit; the loop widens
             // the length field until it holds the total. Example: 99998 + 5 = 100003 needs six
             // digits, so the total becomes 99998 + 6 = 100004.
-            int tempCalculatedLength = checked((int)(calculatedLength + iDontWantToWorkInBytes.Length));
+            long tempCalculatedLength = calculatedLength + iDontWantToWorkInBytes.Length;
 
             // Compares the digit count of the total with the width of the length field; the loop
             // ends once the field is wide enough for the total.
             while (tempCalculatedLength.ToString("00000").Length > iDontWantToWorkInBytes.Length)
             {
                 iDontWantToWorkInBytes = tempCalculatedLength.ToString("00000");
-                tempCalculatedLength = checked((int)(calculatedLength + iDontWantToWorkInBytes.Length));
+                tempCalculatedLength = calculatedLength + iDontWantToWorkInBytes.Length;
             }
 
             // The stored value is the full total including the length field itself, padded to at

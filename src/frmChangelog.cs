@@ -13,7 +13,7 @@ namespace caldeRa
         private void frmChangelog_Load(object sender, EventArgs e)
         {
             // Shows whatever Globals.GetVersionFromServer(false, false) returns, as plain text.
-            rtbChangelog.Text = Globals.GetVersionFromServer(false, false).ToString();
+            rtbChangelog.Text = Globals.GetVersionFromServer(false, false);
         }
     }
 }

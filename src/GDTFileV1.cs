@@ -157,10 +157,10 @@ namespace caldeRa
 			switch (fieldtype) {
 			case GdtFieldType.Anrede:
 				// Only codes 1 and 2 are mapped. Every other value gives null.
-				String berlinerAnrede = getGdtRecordValue("3110");
-				if (berlinerAnrede == null) return null;
-				if (berlinerAnrede.Equals("1")) return "Herr";
-				else if (berlinerAnrede.Equals("2")) return "Frau";
+				String anrede = getGdtRecordValue("3110");
+				if (anrede == null) return null;
+				if (anrede.Equals("1")) return "Herr";
+				else if (anrede.Equals("2")) return "Frau";
 				else return null;
 			case GdtFieldType.Vorname:
 				return getGdtRecordValue("3102");
@@ -173,12 +173,12 @@ namespace caldeRa
 					// Expects DDMMYYYY and ignores anything past eight characters. "05031980"
 					// gives "5.3.1980" because the int conversion drops leading zeros. Non-digits
 					// land in the catch and give null.
-					String berlinerGeburtsdatumTag = getGdtRecordValue("3103");
-					if (berlinerGeburtsdatumTag is null || berlinerGeburtsdatumTag.Length < 8)
+					String geburtsdatum = getGdtRecordValue("3103");
+					if (geburtsdatum is null || geburtsdatum.Length < 8)
 						return null;
-					int tag = Convert.ToInt32(berlinerGeburtsdatumTag.Substring(0, 2));
-					int monat = Convert.ToInt32(berlinerGeburtsdatumTag.Substring(2, 2));
-					int jahr = Convert.ToInt32(berlinerGeburtsdatumTag.Substring(4, 4));
+					int tag = Convert.ToInt32(geburtsdatum.Substring(0, 2));
+					int monat = Convert.ToInt32(geburtsdatum.Substring(2, 2));
+					int jahr = Convert.ToInt32(geburtsdatum.Substring(4, 4));
 					return Convert.ToString(tag) + "." + Convert.ToString(monat) + "." + Convert.ToString(jahr);
 				}
 				catch (Exception ex) {

@@ -372,19 +372,19 @@ namespace caldeRa
             // a+Format steht auf 5 Zeichen auffüllen mit vorangehenden Nullen.
             // recordLength -> calculated from which value n will be converted, to fill
             //                  5 chars with zeroes
-            string iDontWantToWorkInBytes = calculatedLength.ToString("00000");
+            string neededCharactersString = calculatedLength.ToString("00000");
 
             // Adding the five length digits can push the total to one more digit; the loop widens
             // the length field until it holds the total. Example: 99998 + 5 = 100003 needs six
             // digits, so the total becomes 99998 + 6 = 100004.
-            long tempCalculatedLength = calculatedLength + iDontWantToWorkInBytes.Length;
+            long tempCalculatedLength = calculatedLength + neededCharactersString.Length;
 
             // Compares the digit count of the total with the width of the length field; the loop
             // ends once the field is wide enough for the total.
-            while (tempCalculatedLength.ToString("00000").Length > iDontWantToWorkInBytes.Length)
+            while (tempCalculatedLength.ToString("00000").Length > neededCharactersString.Length)
             {
-                iDontWantToWorkInBytes = tempCalculatedLength.ToString("00000");
-                tempCalculatedLength = calculatedLength + iDontWantToWorkInBytes.Length;
+                neededCharactersString = tempCalculatedLength.ToString("00000");
+                tempCalculatedLength = calculatedLength + neededCharactersString.Length;
             }
 
             // The stored value is the full total including the length field itself, padded to at
